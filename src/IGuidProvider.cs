@@ -1,0 +1,9 @@
+/*
+ * The contract a *.GuidPlugin.dll implements so that PluginLoader can find and create it.
+ */
+namespace ElmeZa.Contracts
+{
+    public interface IGuidProvider
+    {
+    }
+}
