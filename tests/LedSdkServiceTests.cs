@@ -68,6 +68,7 @@ namespace ElmeZa.UI.Tests
 
             Assert.True(led.DisableLed(devs[1]));
             Assert.Equal(new[] { "Off" }, Read(led, devs[1], "Mode"));
+            Assert.False(led.DisableLed(Guid.NewGuid()));
         }
 
         [Theory]
