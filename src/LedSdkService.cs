@@ -56,12 +56,12 @@ namespace ElmeZa.UI.Driver
                 : SetOut(out devUid, Array.Empty<Guid>());
 
         public bool GetProperty(Guid devUid, string prop, out int[] dat)
-            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out int[] d), d), $"GetProperty<int[]>", out dat)
+            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out int[] d), d), "GetProperty<int[]>", out dat)
                 ? true
                 : SetOut(out dat, Array.Empty<int>());
 
         public bool GetProperty(Guid devUid, string prop, out string[] dat)
-            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out string[] d), d), $"GetProperty<string[]>", out dat)
+            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out string[] d), d), "GetProperty<string[]>", out dat)
                 ? true
                 : SetOut(out dat, Array.Empty<string>());
 
@@ -69,7 +69,7 @@ namespace ElmeZa.UI.Driver
         /// inDat is passed straight to the SDK as extra input arguments for the property query.
         /// </summary>
         public bool GetProperty(Guid devUid, string prop, out string[] outDat, params int[] inDat)
-            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out string[] d, inDat), d), $"GetProperty<string[]>(inDat)", out outDat)
+            => WithSdkOut(sdk => (sdk.GetProperty(devUid, prop, out string[] d, inDat), d), "GetProperty<string[]>(inDat)", out outDat)
                 ? true
                 : SetOut(out outDat, Array.Empty<string>());
 
