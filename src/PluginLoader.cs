@@ -37,7 +37,7 @@ namespace ElmeZa.UI.Driver
                     continue;
                 }
 
-                System.Type? impl = null;
+                Type? impl = null;
                 try
                 {
                     // GetConstructor(Type.EmptyTypes) matches only a public parameterless
